@@ -1,0 +1,10 @@
+// Stand-in for Kvaser's kvrlib: the device's IPv4 address, four bytes
+namespace Kvaser.Kvrlib;
+
+public class Kvrlib
+{
+    public class Address
+    {
+        public byte[] address;
+    }
+}

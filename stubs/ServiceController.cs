@@ -1,0 +1,13 @@
+// Stand-in for the Windows service control manager: every service reports Running
+namespace System.ServiceProcess;
+
+public enum ServiceControllerStatus { Stopped = 1, Running = 4 }
+
+public class ServiceController
+{
+    public ServiceControllerStatus Status = ServiceControllerStatus.Running;
+
+    public ServiceController(string name)
+    {
+    }
+}
