@@ -5,7 +5,7 @@ namespace WifiDirectLegacy;
 
 static class ConsoleCtrlHandler
 {
-    public enum CtrlType { CTRL_C_EVENT = 0, CTRL_BREAK_EVENT = 1, CTRL_CLOSE_EVENT = 2 }
+    public enum CtrlType { CTRL_CLOSE_EVENT }
 
     public delegate bool HandlerRoutine(CtrlType sig);
 

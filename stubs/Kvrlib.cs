@@ -1,4 +1,4 @@
-// Stand-in for Kvaser's kvrlib: the device's IPv4 address, four bytes
+// Stand-in for Kvaser's kvrlib: the device's IPv4 address
 namespace Kvaser.Kvrlib;
 
 public class Kvrlib

@@ -1,7 +1,7 @@
 // Stand-in for the Windows service control manager: every service reports Running
 namespace System.ServiceProcess;
 
-public enum ServiceControllerStatus { Stopped = 1, Running = 4 }
+public enum ServiceControllerStatus { Running }
 
 public class ServiceController
 {

@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using Xunit;
 
-// One class: the program holds one pipe and one UDP port
 public class ProgramTests : IDisposable
 {
     private string dataHome = Directory.CreateTempSubdirectory().FullName;

@@ -24,9 +24,11 @@ public class WiFiPipeServer
     {
         while (!closed)
         {
+            bool connected = false;
             try
             {
                 pipe.WaitForConnection();
+                connected = true;
                 try
                 {
                     Answer();
@@ -39,6 +41,11 @@ public class WiFiPipeServer
             catch
             {
                 // A client gone early, or Close
+                if (!connected && !closed)
+                {
+                    pipe.Dispose();
+                    pipe = new NamedPipeServerStream("SoftAP");
+                }
             }
         }
     }
