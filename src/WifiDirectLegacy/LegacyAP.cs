@@ -71,8 +71,7 @@ namespace WifiDirectLegacy
         // Log status
         private void OnStatusChanged(WiFiDirectAdvertisementPublisher sender, WiFiDirectAdvertisementPublisherStatusChangedEventArgs statusEventArgs)
         {
-            var status = this.publisher.Status;
-            switch (status)
+            switch (publisher.Status)
             {
                 case WiFiDirectAdvertisementPublisherStatus.Started:
                     Logger.WriteLine(Logger.LogLevel.INFO, "Running with SSID: {0:S}", ssid);
@@ -146,8 +145,7 @@ namespace WifiDirectLegacy
             catch { }
 
             // Store
-            var credObj = new PasswordCredential("Soft AP", ssid, pass);
-            vault.Add(credObj);
+            vault.Add(new PasswordCredential("Soft AP", ssid, pass));
 
 
         }
@@ -208,8 +206,7 @@ namespace WifiDirectLegacy
         static int Main(string[] args)
         {
             LegacyAP ap = new LegacyAP();
-            bool advertiseOK = ap.Advertise();
-            if (!advertiseOK)
+            if (!ap.Advertise())
             {
                 // Something failed, try again after delay
                 ap.DelayedInit();
