@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Pipes;
 using System.Net;
 using System.Net.Sockets;
+using WifiDirectLegacy;
 using Xunit;
 
 public class ProgramTests : IDisposable
@@ -65,8 +66,8 @@ public class ProgramTests : IDisposable
         Start();
         Request("SetCreds", "Lab AP", "secret123");
         Assert.Equal("", Request("SetIp", "127.0.0.7"));
-        using var device = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.255"), 30200));
-        using var kvrlib = new UdpClient("127.0.0.1", 30200);
+        using var device = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.255"), DiscoveryServer.DISCOVERY_PORT));
+        using var kvrlib = new UdpClient("127.0.0.1", DiscoveryServer.DISCOVERY_PORT);
         device.Client.ReceiveTimeout = kvrlib.Client.ReceiveTimeout = 5000;
         kvrlib.Send(new byte[1], 1);
         IPEndPoint relay = null;
